@@ -33,7 +33,6 @@ namespace RoR2
 
     public enum BodyIndex
     {
-        None = -1
     }
 
     public static class BodyCatalog
