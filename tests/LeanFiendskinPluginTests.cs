@@ -82,14 +82,14 @@ public class LeanFiendskinPluginTests
         var withoutController = new GameObject("VoidSurvivorBody");
         withoutController.AddComponent<ModelLocator>().modelTransform = new GameObject("mdlVoidSurvivor").transform;
         var failed = "[Warning:LeanFiendskin] Failed to add \"Leanfiend\" skin ";
-        var cases = new (GameObject Body, string[] Log)[]
+        var cases = new (GameObject Body, string Log)[]
         {
-            (new GameObject("MageBody"), new[] { failed + "because \"VoidSurvivorBody\" doesn't exist" }),
-            (new GameObject("VoidSurvivorBody"), new[] { failed + "to \"VoidSurvivorBody\" because it doesn't have \"ModelLocator\" component" }),
-            (withoutController, new[] { failed + "to \"VoidSurvivorBody\" because it doesn't have \"ModelSkinController\" component" }),
-            (withoutModel, new[] { failed + "to \"VoidSurvivorBody\"\n[Error  :LeanFiendskin] System.NullReferenceException" }),
-            (World.VoidSurvivorBody(skinCount: 2), new[] { "Field causing issue: Base Skins\n[Error  :LeanFiendskin] System.IndexOutOfRangeException" }),
-            (World.VoidSurvivorBody(rendererCount: 1), new[] { "Field causing issue: Renderer Infos\n[Error  :LeanFiendskin] System.IndexOutOfRangeException" })
+            (new GameObject("MageBody"), failed + "because \"VoidSurvivorBody\" doesn't exist"),
+            (new GameObject("VoidSurvivorBody"), failed + "to \"VoidSurvivorBody\" because it doesn't have \"ModelLocator\" component"),
+            (withoutController, failed + "to \"VoidSurvivorBody\" because it doesn't have \"ModelSkinController\" component"),
+            (withoutModel, failed + "to \"VoidSurvivorBody\"\n[Error  :LeanFiendskin] System.NullReferenceException"),
+            (World.VoidSurvivorBody(skinCount: 2), "Field causing issue: Base Skins\n[Error  :LeanFiendskin] System.IndexOutOfRangeException"),
+            (World.VoidSurvivorBody(rendererCount: 1), "Field causing issue: Renderer Infos\n[Error  :LeanFiendskin] System.IndexOutOfRangeException")
         };
         foreach (var (body, expected) in cases)
         {
@@ -99,7 +99,7 @@ public class LeanFiendskinPluginTests
             World.Start(language);
 
             Assert.Equal(skins, BodyCatalog.skins);
-            Assert.All(expected, line => Assert.Contains(line, log.ToString()));
+            Assert.Contains(expected, log.ToString());
         }
     }
 }
