@@ -47,9 +47,9 @@ namespace LeanFiendskin
 
         private void InitAssetBundle()
         {
-            using (var AssetStream = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream("LeanFiendskin.watlerleanfiendskin"))
+            using (var assetStream = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream("LeanFiendskin.watlerleanfiendskin"))
             {
-                assetBundle = AssetBundle.LoadFromStream(AssetStream);
+                assetBundle = AssetBundle.LoadFromStream(assetStream);
             }
         }
         private static void ReplaceShaders()
