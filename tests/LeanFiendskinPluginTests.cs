@@ -1,4 +1,4 @@
-// Runs the plugin as the host joins it, in the example's world: one test a job, then the skin's error paths.
+// Runs the plugin as the host joins it, in the example's world: the skin, its shaders and its token, then the skin's error paths.
 // The plugin's statics, the detours and the game's catalogs belong to the process, so all tests stay in this class.
 using LeanFiendskin.Example;
 using RoR2;
